@@ -11,6 +11,8 @@ namespace RayAgent
         /// </summary>
         public static UtilsProxy UtilsProxy = new UtilsProxy();
 
+        public static TreeTipProxy TreeTipProxy = new TreeTipProxy();
+
         public ProxyManager()
         {
         }

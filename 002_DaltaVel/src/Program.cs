@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using PaddleOCRSharp;
 using System.Windows.Forms;
+using Microsoft.Extensions.Configuration;
 namespace DaltaVel
 {
     internal static class Program
@@ -9,7 +10,9 @@ namespace DaltaVel
         [STAThread]
         static void Main(string[] args)
         {
+#if NETCOREAPP
             Application.SetHighDpiMode(HighDpiMode.SystemAware);
+#endif
             Application.EnableVisualStyles(); //启用视觉样式应用  
             Application.SetCompatibleTextRenderingDefault(false);
             string configFile = "config.json";

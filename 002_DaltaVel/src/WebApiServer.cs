@@ -18,6 +18,8 @@ namespace DaltaVel
         private string debugPath =  Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "rdebug.txt");
         public WebApiServer()
         {
+            try
+            {
              _listener.TimeoutManager.IdleConnection = TimeSpan.FromHours(1);
             _listener.TimeoutManager.HeaderWait = TimeSpan.FromHours(1);
             _listener.TimeoutManager.EntityBody = TimeSpan.FromHours(1);
@@ -26,6 +28,8 @@ namespace DaltaVel
             _listener.TimeoutManager.EntityBody = TimeSpan.FromHours(1);
             _listener.TimeoutManager.IdleConnection = TimeSpan.FromHours(1);
             _listener.TimeoutManager.RequestQueue = TimeSpan.FromHours(1);
+            }
+            catch (NotImplementedException) { } // Mono's HttpListener has no timeout settings
             _listener.Prefixes.Add("http://localhost:18668/api/");
             _listener.Start();
             WaitForRequest();

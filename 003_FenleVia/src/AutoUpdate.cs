@@ -62,7 +62,7 @@ namespace FenleVia
                 }
 
                 //解压更新包到更新目录
-                ZipFile.ExtractToDirectory(zipPath, updateDir, true);
+                ZipFile.ExtractToDirectory(zipPath, updateDir);
 
                 //关闭程序并调用替换程序，执行更新
                 System.Diagnostics.Process.Start(Path.Combine(updateDir, "update.exe"));

@@ -173,6 +173,7 @@ namespace FenleVia
             // 
             // timerUpd
             // 
+            this.timerUpd.Enabled = true;
             this.timerUpd.Interval = 5000;
             this.timerUpd.Tick += new System.EventHandler(this.timerUpd_Tick);
             // 
@@ -251,6 +252,7 @@ namespace FenleVia
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "MainWindow";
             this.Text = "MainWindow";
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainWindow_FormClosing);
             this.Load += new System.EventHandler(this.MainWindow_Load);
             ((System.ComponentModel.ISupportInitialize)(this.picLogo)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();

@@ -280,6 +280,10 @@ namespace FenleVia
             {
                 AppContext.PacsDriver = new WSPacsProvider();
             }
+            else if (section.Value == "jaltelio")
+            {
+                AppContext.PacsDriver = new JaltelioPacsProvider();
+            }
             else
             {
                 AppContext.PacsDriver = new WSSPacsProvider();

@@ -174,7 +174,9 @@ namespace FenleVia
             #endregion
             CheckRayWsService();   //自动开启WebScoket服务
 
+#if NETCOREAPP
             Application.SetHighDpiMode(HighDpiMode.SystemAware);
+#endif
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new MainWindow());

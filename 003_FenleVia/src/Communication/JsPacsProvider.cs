@@ -2,7 +2,6 @@ using FlaUI.Core.AutomationElements;
 using Jint;
 using Jint.Runtime;
 using Newtonsoft.Json;
-using FenleVia.Archive.ViewModels;
 using FenleVia.ICommunication;
 using FenleVia.Model;
 using FenleVia.Proxies;

@@ -657,7 +657,7 @@ namespace FenleVia.Proxies
             timerClose.Stop();
             // This doubles the close delay to 600 ms for a single cycle. The tick resets it back
             // to 300 ms.
-            timerClose.Interval = 2 * timeSpanClose;
+            timerClose.Interval = TimeSpan.FromTicks(2 * timeSpanClose.Ticks);
             timerClose.Start();
         }
 

@@ -23,7 +23,7 @@ using FenleVia.Model;
 using RayLoader.Common;
 using ScreenCapturer;
 using static FlaUI.Core.AutomationElements.AutomationElementExtensions;
-using AppContext = FenleVia.Common.AppContext;
+using AppContext = FenleVia.AppContext;
 using Bitmap = System.Drawing.Bitmap;
 using ControlType = FlaUI.Core.Definitions.ControlType;
 using MessageBox = System.Windows.MessageBox;
