@@ -73,7 +73,6 @@ namespace FenleVia.Communication
                 // fallback timer keeps running.
                 if (e.Data.StartsWith("["))
                 {
-                    timer.Enabled = false;
                     // Raw CR and LF characters inside string values are invalid JSON, so they are
                     // turned into escape sequences before parsing.
                     List<PacsInfo> infos = System.Text.Json.JsonSerializer.Deserialize<List<PacsInfo>>(e.Data.Replace("\r", @"\r").Replace("\n", @"\n"), m_JsonSerializerOptions);
@@ -81,6 +80,7 @@ namespace FenleVia.Communication
                     // applies.
                     if (infos != null && infos.Count > 0)
                     {
+                        timer.Enabled = false;
                         m_ResultList.Clear();
                         m_ResultList = infos;
                         m_HasRecivedResult = true;
