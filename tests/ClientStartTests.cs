@@ -39,11 +39,13 @@ namespace Tests
             Assert.True(WaitForPort(18080));
         }
 
+        Process StartClient() => Process.Start(new ProcessStartInfo("mono", Path.Combine(app, "FenleVia.exe"))
+            { UseShellExecute = false, WorkingDirectory = app });
+
         int RunClient(string config)
         {
             File.WriteAllText(Path.Combine(app, "config.json"), config);
-            using var client = Process.Start(new ProcessStartInfo("mono", Path.Combine(app, "FenleVia.exe"))
-                { UseShellExecute = false, WorkingDirectory = app });
+            using var client = StartClient();
             Assert.True(client.WaitForExit(60000));
             return client.ExitCode;
         }
@@ -62,6 +64,7 @@ namespace Tests
             server?.Kill();
             // The OCR service outlives the client here: the job object that ends it is Windows-only.
             Process.Start("pkill", "-f " + app).WaitForExit();
+            Directory.Delete(app, true);
         }
 
         [Fact]
@@ -97,6 +100,17 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(app, "Update", "update.exe")));
             Assert.True(WaitForPort(18668));
             Assert.False(File.Exists(Path.Combine(app, "log.txt")));
+        }
+
+        [Fact]
+        public void MissingConfigShowsItsMessageAndExits()
+        {
+            using var client = StartClient();
+            // The message waits for the user.
+            Assert.False(client.WaitForExit(4000));
+            Screen.Xdotool("key Return");
+            Assert.True(client.WaitForExit(10000));
+            Assert.Equal(0, client.ExitCode);
         }
     }
 }

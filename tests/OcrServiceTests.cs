@@ -56,6 +56,7 @@ namespace Tests
         {
             if (service != null && !service.HasExited) service.Kill();
             service?.WaitForExit();
+            Directory.Delete(app, true);
         }
 
         [Fact]
