@@ -50,7 +50,7 @@ namespace Tests
             return client.ExitCode;
         }
 
-        static bool WaitForPort(int port)
+        internal static bool WaitForPort(int port)
         {
             for (int i = 0; i < 100; i++)
             {

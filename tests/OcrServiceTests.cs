@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -39,11 +38,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(app, "config.json"), "{ \"MaxMem\": \"" + maxMem + "\" }");
             service = Process.Start(new ProcessStartInfo("mono", Path.Combine(ocrDir, "DaltaVel.exe"))
                 { UseShellExecute = false, WorkingDirectory = ocrDir });
-            for (int i = 0; i < 100; i++)
-            {
-                try { new TcpClient("localhost", 18668).Close(); return; } catch (SocketException) { Thread.Sleep(100); }
-            }
-            throw new Exception("the OCR service did not start");
+            Assert.True(ClientStartTests.WaitForPort(18668), "the OCR service did not start");
         }
 
         static string Get(string query)
