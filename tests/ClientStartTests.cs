@@ -108,8 +108,9 @@ namespace Tests
             using var client = StartClient();
             // The message waits for the user.
             Assert.False(client.WaitForExit(4000));
-            Screen.Xdotool("key Return");
-            Assert.True(client.WaitForExit(10000));
+            for (int i = 0; i < 20 && !client.WaitForExit(1000); i++)
+                Screen.Xdotool("search --onlyvisible --name ^OK$ mousemove --window %1 20 10 click 1");
+            Assert.True(client.HasExited);
             Assert.Equal(0, client.ExitCode);
         }
     }
