@@ -21,14 +21,12 @@ namespace Tests
 
         public ClientStartTests()
         {
-            Directory.CreateDirectory(Path.Combine(app, "OCR"));
+            OcrServiceTests.CopyService(Path.Combine(app, "OCR"));
             foreach (var f in Directory.GetFiles(bin))
             {
                 var name = Path.GetFileName(f);
                 if (name.EndsWith(".dll") || name.StartsWith("FenleVia.exe"))
                     File.Copy(f, Path.Combine(app, name));
-                if (name.EndsWith(".dll") || name.StartsWith("DaltaVel.exe"))
-                    File.Copy(f, Path.Combine(app, "OCR", name));
             }
         }
 

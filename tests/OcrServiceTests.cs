@@ -24,13 +24,19 @@ namespace Tests
         public OcrServiceTests()
         {
             ocrDir = Path.Combine(app, "OCR");
+            CopyService(ocrDir);
+            Screen.ShowText();
+        }
+
+        /// <summary>DaltaVel.exe with every library beside it, into ocrDir.</summary>
+        internal static void CopyService(string ocrDir)
+        {
             Directory.CreateDirectory(ocrDir);
             foreach (var f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
             {
                 if (f.EndsWith(".dll") || Path.GetFileName(f).StartsWith("DaltaVel.exe"))
                     File.Copy(f, Path.Combine(ocrDir, Path.GetFileName(f)));
             }
-            Screen.ShowText();
         }
 
         void Start(string maxMem = "1.5")
