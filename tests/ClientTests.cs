@@ -42,6 +42,7 @@ namespace Tests
         public async Task ListeningServiceKeepsSessionAndXeguid()
         {
             WebApi.StartServer();
+            WebApi.StartServer();   // 第二个实例：端口已被占用
             using var http = new HttpClient();
             Assert.Equal("ok", await http.GetStringAsync("http://localhost:18669/?session=s-1&xeguid=g-2"));
             Assert.Equal("s-1", WebApi.Session);

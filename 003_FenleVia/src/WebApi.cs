@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -20,7 +21,14 @@ namespace FenleVia
         {
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add($"http://localhost:{Port}/");
-            listener.Start();
+            try
+            {
+                listener.Start();
+            }
+            catch (Win32Exception)
+            {
+                return;   // 端口已由先开的实例监听，由它接收
+            }
             Thread thread = new Thread(() =>
             {
                 while (listener.IsListening)
