@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -70,6 +71,15 @@ namespace Tests
             Assert.Equal("OCR 2026", (string)blocks[1]["Text"]);
             Assert.Equal("", Get("?rect=1,2"));
             Assert.True(File.Exists(Path.Combine(ocrDir, "ocr.log")));
+
+            // A caller that goes away before its answer leaves the service answering the next one.
+            using (var gone = new TcpClient("localhost", 18668) { LingerState = new LingerOption(true, 0) })
+            {
+                var request = System.Text.Encoding.ASCII.GetBytes("GET /api/?rect=0,0,640,200 HTTP/1.1\r\nHost: localhost\r\n\r\n");
+                gone.GetStream().Write(request, 0, request.Length);
+                Thread.Sleep(100);
+            }
+            Assert.Equal("HELLO WORLD\r\nOCR 2026", Get("?rect=0,0,640,200"));
         }
 
         [Fact]

@@ -31,6 +31,7 @@ namespace DaltaVel
             }
             catch (NotImplementedException) { } // Mono's HttpListener has no timeout settings
             _listener.Prefixes.Add("http://localhost:18668/api/");
+            _listener.IgnoreWriteExceptions = true;   // a caller that has gone away does not end the service
             _listener.Start();
             WaitForRequest();
 
@@ -52,7 +53,7 @@ namespace DaltaVel
                 }
                 if(Array.Exists(hlReq.QueryString.AllKeys,x=>x=="h") )
                 {
-                    int.TryParse(hlReq.QueryString.Get("h"), out rowHeight);
+                    rowHeight = int.TryParse(hlReq.QueryString.Get("h"), out int h) ? h : rowHeight;
                 }
                 if (isBusying)
                 {
@@ -74,8 +75,8 @@ namespace DaltaVel
                         {
                             string[] data = hlReq.QueryString.Get("rect").Split(",");
                             Rectangle rect = new Rectangle(int.Parse(data[0]), int.Parse(data[1]), int.Parse(data[2]), int.Parse(data[3]));
-                            Image img = new Bitmap(rect.Width, rect.Height);
-                            Graphics gImg = Graphics.FromImage(img);
+                            using Image img = new Bitmap(rect.Width, rect.Height);
+                            using Graphics gImg = Graphics.FromImage(img);
                             gImg.CopyFromScreen(rect.Left, rect.Top, 0, 0, new Size(rect.Width, rect.Height));
                             if (File.Exists(debugPath))
                             {
@@ -92,7 +93,7 @@ namespace DaltaVel
                             if (!(File.Exists(recordPath)) | isNew)
                             {
 
-                                ScreenCapturer.ScreenCapturerTool frm = new ScreenCapturer.ScreenCapturerTool();
+                                using ScreenCapturer.ScreenCapturerTool frm = new ScreenCapturer.ScreenCapturerTool();
                                 frm.TopMost=true;
                                 frm.ShowToolBar = false;
                                 frm.RecordLast = true;
@@ -114,8 +115,8 @@ namespace DaltaVel
                 else
                 {
                     Rectangle rect = JsonSerializer.Deserialize<System.Drawing.Rectangle>(File.ReadAllText(recordPath));
-                    Image img = new Bitmap(rect.Width, rect.Height);
-                    Graphics gImg = Graphics.FromImage(img);
+                    using Image img = new Bitmap(rect.Width, rect.Height);
+                    using Graphics gImg = Graphics.FromImage(img);
                     gImg.CopyFromScreen(rect.Left, rect.Top, 0, 0, new Size(rect.Width, rect.Height));
                     if (File.Exists(debugPath))
                     {
