@@ -96,12 +96,12 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(false, "{type:'set_report',samples_pid:'结论\\n正常',order_id:'所见',status:'S1'}")]
-        [InlineData(true, "{action:'set_report',Impression:'结论\\r\\n正常',Comment:'所见',ueid:'S1',clientToken:'S1',txtFmt:2,hasIndent:1}")]
+        [InlineData(false, "{type:'set_report',samples_pid:'结论\\n正常',order_id:'所见\\r\\nC:\\\\new',status:'S1'}")]
+        [InlineData(true, "{action:'set_report',Impression:'结论\\r\\n正常',Comment:'所见\\r\\nC:\\\\new',ueid:'S1',clientToken:'S1',txtFmt:2,hasIndent:1}")]
         public void SetReportSendsTheReportFields(bool secure, string expected)
         {
             var provider = Start(secure);
-            provider.SetReport("{\"dfe\":\"结论\\n正常\",\"dce\":\"所见\",\"sn\":\"S1\",\"txtFmt\":\"2\",\"hasIndent\":\"1\"}");
+            provider.SetReport("{\"dfe\":\"结论\\n正常\",\"dce\":\"所见\\r\\nC:\\\\new\",\"sn\":\"S1\",\"txtFmt\":\"2\",\"hasIndent\":\"1\"}");
             var sent = JObject.Parse(Next());
             Assert.True(JToken.DeepEquals(JObject.Parse(expected), sent), sent.ToString());
         }

@@ -115,8 +115,7 @@ namespace RayAgent
 
         /// <summary>
         /// Expects a JSON object with dfe, dce, sn and optional txtFmt and hasIndent. Parsing and
-        /// field access sit outside the try, so errors there reach the caller, while script errors
-        /// are swallowed.
+        /// field access sit outside the try; errors there and script errors reach the caller.
         /// </summary>
         public void SetReport(string info)
         {
@@ -178,6 +177,7 @@ namespace RayAgent
             }
             catch (Exception)
             {
+                throw;
             }
 
         }

@@ -13,7 +13,7 @@ namespace FenleVia
         public static void Update()
         {
             var serverUrl = AppContext.ServerUrl;
-            var httpClient = new HttpClient(new HttpClientHandler());
+            using var httpClient = new HttpClient(new HttpClientHandler());
 
             serverUrl = serverUrl.Trim('/');
             var url = serverUrl + "/version/ver.json?t=" + DateTime.Now.ToString("yyyyMMddHHmmssfff");
@@ -31,7 +31,7 @@ namespace FenleVia
                 {
                     downUrl = serverUrl + "/version/" + dep.FileUrl;
                 }
-                var downStream = httpClient.GetStreamAsync(downUrl).Result;
+                using var downStream = httpClient.GetStreamAsync(downUrl).Result;
 
                 var downDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download");
                 var zipPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", DateTime.Now.ToString("yyyyMMddhhmmss") + ".zip");
@@ -76,7 +76,7 @@ namespace FenleVia
             try
             {
                 var serverUrl = AppContext.ServerUrl;
-                var httpClient = new HttpClient(new HttpClientHandler());
+                using var httpClient = new HttpClient(new HttpClientHandler());
                 serverUrl = serverUrl.Trim('/');
                 var url = serverUrl + "/version/ver.json?t=" + DateTime.Now.ToString("yyyyMMddHHmmssfff");
                 var str = httpClient.GetStringAsync(url).Result;

@@ -25,6 +25,7 @@ namespace FenleVia
             this.DoubleBuffered = true;
             this.BackColor = ColorTranslator.FromHtml("#94A3B8");
             titleBrush = new SolidBrush(ColorTranslator.FromHtml("#e5f1ee"));
+            this.Disposed += (s, e) => titleBrush.Dispose();
 
             this.Paint += BaseForm_Paint;
 

@@ -652,6 +652,7 @@ namespace FenleVia
 
         private void MainWindow_Closed(object sender, EventArgs e)
         {
+            notify.Dispose();
             browser.ExecuteScriptAsync("logout()");
             Rectangle reportRect;
             // When the report window is minimised or maximised, RestoreBounds is saved instead, so
@@ -739,12 +740,12 @@ namespace FenleVia
                     }
                     // The key is the text after the last '+', title-cased to match a Keys member
                     // name. For example, "ctrl+alt+f1" becomes "F1". A name that is not a Keys
-                    // member throws from Enum.Parse, which lies outside the try.
+                    // member throws from Enum.Parse and gives false.
                     var keyString = key.Split("+").Last().Trim().ToLower();
                     keyString = Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(keyString);
-                    var keyCode = (Keys)Enum.Parse(typeof(Keys), keyString);
                     try
                     {
+                        var keyCode = (Keys)Enum.Parse(typeof(Keys), keyString);
                         hotKeyShowApp = new HotKey(this, keyFlag, keyCode);
                         hotKeyShowApp.OnHotKey += ShowAppHandler;
                     }
@@ -787,9 +788,9 @@ namespace FenleVia
                     }
                     var keyString = key.Split("+").Last().Trim().ToLower();
                     keyString = Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(keyString);
-                    var keyCode = (Keys)Enum.Parse(typeof(Keys), keyString);
                     try
                     {
+                        var keyCode = (Keys)Enum.Parse(typeof(Keys), keyString);
                         hotKeyAddReport = new HotKey(this, keyFlag, keyCode);
                         hotKeyAddReport.OnHotKey += AddReportHandler;
                     }
@@ -831,9 +832,9 @@ namespace FenleVia
                     }
                     var keyString = key.Split("+").Last().Trim().ToLower();
                     keyString = Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(keyString);
-                    var keyCode = (Keys)Enum.Parse(typeof(Keys), keyString);
                     try
                     {
+                        var keyCode = (Keys)Enum.Parse(typeof(Keys), keyString);
                         hotKeyAddNewReport = new HotKey(this, keyFlag, keyCode);
                         hotKeyAddNewReport.OnHotKey += AddReportNewHandler;
                     }

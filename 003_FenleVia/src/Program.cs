@@ -41,6 +41,16 @@ namespace FenleVia
                 System.Environment.Exit(0); //关闭自身进程
             }
 
+            Thread.Sleep(200);//挂起当前线程的时间
+            //应用程序唯一性
+            mutex = new Mutex(true, "FenleViaClientWinForm", out bool ret);
+
+            if (!ret)
+            {
+                Ipc.StartClient();
+                Environment.Exit(0);//不再初始化
+            }
+
             #region 获取配置文件
             string configName = "config.json";
 
@@ -72,7 +82,7 @@ namespace FenleVia
                         var host = Dns.GetHostEntry(uri.Host);
                         foreach (var ip in host.AddressList)
                         {
-                            AppContext.ServerUrl = AppContext.ServerUrl.Replace(uri.Host, ip.ToString());
+                            AppContext.ServerUrl = AppContext.ServerUrl.Replace(uri.Host, ip.AddressFamily == AddressFamily.InterNetworkV6 ? "[" + ip + "]" : ip.ToString());
                         }
                     }
                 }
@@ -134,16 +144,6 @@ namespace FenleVia
             }
             #endregion
 
-            Thread.Sleep(200);//挂起当前线程的时间
-            //应用程序唯一性
-            mutex = new Mutex(true, "FenleViaClientWinForm", out bool ret);
-
-            if (!ret)
-            {
-                Ipc.StartClient();
-                Environment.Exit(0);//不再初始化
-            }
-
             if (args.Length > 0 && args[0] == "u")   //更新后自动打开提示与说明页面
             {
                 timer = new System.Timers.Timer();
@@ -167,7 +167,7 @@ namespace FenleVia
                 CachePath = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, @"CefSharp\Cache")
             };
             cefSettings.CefCommandLineArgs.Add("--disable-web-security", "");
-            cefSettings.IgnoreCertificateErrors = true;
+            cefSettings.IgnoreCertificateErrors = false;
             cefSettings.LogSeverity = LogSeverity.Disable;
 
             Cef.Initialize(cefSettings);
@@ -206,8 +206,9 @@ namespace FenleVia
                     File.AppendAllText(m_LogFile, "没找到 StartSvr.bat");
                 }
             }
-            catch
+            catch (Exception e)
             {
+                File.AppendAllText(m_LogFile, e.Message + "\r\n");
             }
         }
         /*
@@ -227,8 +228,9 @@ namespace FenleVia
                     File.AppendAllText(m_LogFile, "没找到" + batch);
                 }
             }
-            catch
+            catch (Exception e)
             {
+                File.AppendAllText(m_LogFile, e.Message + "\r\n");
             }
         }
 

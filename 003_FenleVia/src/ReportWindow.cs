@@ -222,8 +222,8 @@ namespace FenleVia
                     {
                         // Centres on the primary screen's working area. Example: a 1920x1040
                         // working area and width 768 give Left 576.
-                        int left = currentScreen.Bounds.X + (currentScreen.WorkingArea.Width - frmReport.Width) / 2;
-                        int top = currentScreen.Bounds.Y + (currentScreen.WorkingArea.Height - frmReport.Height) / 2;
+                        int left = currentScreen.WorkingArea.X + (currentScreen.WorkingArea.Width - frmReport.Width) / 2;
+                        int top = currentScreen.WorkingArea.Y + (currentScreen.WorkingArea.Height - frmReport.Height) / 2;
                         Left = left;
                         Top = top;
                     }
@@ -244,8 +244,8 @@ namespace FenleVia
                     WindowState = FormWindowState.Normal;
                     if (!rc.IntersectsWith(SystemInformation.VirtualScreen))
                     {
-                        int left = currentScreen.Bounds.X + (currentScreen.WorkingArea.Width - frmReport.Width) / 2;
-                        int top = currentScreen.Bounds.Y + (currentScreen.WorkingArea.Height - frmReport.Height) / 2;
+                        int left = currentScreen.WorkingArea.X + (currentScreen.WorkingArea.Width - frmReport.Width) / 2;
+                        int top = currentScreen.WorkingArea.Y + (currentScreen.WorkingArea.Height - frmReport.Height) / 2;
                         Left = left;
                         Top = top;
                     }

@@ -273,16 +273,18 @@ namespace FenleVia.Communication
             }
             catch (Jint.Runtime.JavaScriptException e)
             {
-                // Failures here are only logged, so the caller never learns whether the report was
-                // actually written back.
+                // Failures are logged and passed on, so the caller learns that the report was not
+                // written back.
                 string str = e.Message + "\n"
                     + e.JavaScriptStackTrace + "\n";
                 File.AppendAllText(m_LogFile, str);
+                throw;
             }
             catch (System.Exception e)
             {
                 string str = e.Message + "\n";
                 File.AppendAllText(m_LogFile, str);
+                throw;
             }
         }
 

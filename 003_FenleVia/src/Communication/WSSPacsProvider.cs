@@ -190,8 +190,9 @@ namespace FenleVia.Communication
                 Encoder = JavaScriptEncoder.Create(UnicodeRanges.All)
             };
             var res = System.Text.Json.JsonSerializer.Serialize(reqeust, options);
-            // Makes every escaped line break a CRLF pair, for example "a\nb" is sent as "a\r\nb".
-            res = res.Replace(@"\n", @"\r\n");
+            // Makes every escaped line break a CRLF pair, for example "a\nb" and "a\r\nb" are sent as
+            // "a\r\nb"; an escaped backslash before an n stays as it is.
+            res = Regex.Replace(res, @"\\\\|(\\r)?\\n", m => m.Value == @"\\" ? m.Value : @"\r\n");
 
             Task.Factory.StartNew(() =>
             {

@@ -360,11 +360,11 @@ namespace FenleVia.Proxies
             // The capture dialog runs on the report window's UI thread through Invoke.
             WindowManager.ReportWindow.Invoke(new Action(() =>
             {
-                ScreenCapturer.ScreenCapturerTool screenCapturer = new ScreenCapturer.ScreenCapturerTool();
+                using ScreenCapturer.ScreenCapturerTool screenCapturer = new ScreenCapturer.ScreenCapturerTool();
                 DialogResult result = screenCapturer.ShowDialog();
                 if (result == DialogResult.OK)
                 {
-                    Image image = screenCapturer.Image;
+                    using Image image = screenCapturer.Image;
                     // The file name uses a timestamp down to milliseconds, so captures within the
                     // same millisecond would share a name.
                     String filepath = DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".png";

@@ -753,7 +753,7 @@ namespace FenleVia.Proxies
             {
                 if (!isExist || AppContext.OcrNewFlag)
                 {
-                    var toolBox = new ScreenCapturerTool();
+                    using var toolBox = new ScreenCapturerTool();
                     toolBox.TopMost = true;
                     toolBox.ShowToolBar = false;
                     toolBox.RecordLast = true;
@@ -779,8 +779,8 @@ namespace FenleVia.Proxies
             }
 
             //创建一个与选中区域一样大小的图片,然后通过Graphics截图.
-            System.Drawing.Image myImage  = new Bitmap(tonyRect.Width, tonyRect.Height);
-            Graphics g = Graphics.FromImage(myImage);
+            using System.Drawing.Image myImage  = new Bitmap(tonyRect.Width, tonyRect.Height);
+            using Graphics g = Graphics.FromImage(myImage);
             g.CopyFromScreen(tonyRect.Left, tonyRect.Top, 0, 0, new System.Drawing.Size(tonyRect.Width, tonyRect.Height));
 
             // The capture is written to dimg.png in the working directory only while rdebug.txt
