@@ -16,18 +16,18 @@ namespace DaltaVel
         StructureModelConfig structureModelConfig;
         StructureParameter structureParameter;
         OCRModelConfig config;
-        OCRParameter oCRParameter;
+        OCRParameter ocrParameter;
 
         public OCR()
         {
-            oCRParameter = new OCRParameter();
-            oCRParameter.cpu_math_library_num_threads = 10;//预测并发线程数
-            oCRParameter.enable_mkldnn = true;//web部署该值建议设置为0,否则出错，这个靠谱的推理引擎
-            oCRParameter.cls = false;//是否执行文字方向分类；默认false
-            oCRParameter.det = true;//是否开启文字检测
-            oCRParameter.use_angle_cls = false;//是否开启方向检测，用于检测识别180旋转
-            oCRParameter.det_db_score_mode = true;//是否使用多段线，即文字区域是用多段线还是用矩形，
-            engine = new PaddleOCREngine(config, oCRParameter);
+            ocrParameter = new OCRParameter();
+            ocrParameter.cpu_math_library_num_threads = 10;//预测并发线程数
+            ocrParameter.enable_mkldnn = true;//web部署该值建议设置为0,否则出错，这个靠谱的推理引擎
+            ocrParameter.cls = false;//是否执行文字方向分类；默认false
+            ocrParameter.det = true;//是否开启文字检测
+            ocrParameter.use_angle_cls = false;//是否开启方向检测，用于检测识别180旋转
+            ocrParameter.det_db_score_mode = true;//是否使用多段线，即文字区域是用多段线还是用矩形，
+            engine = new PaddleOCREngine(config, ocrParameter);
 
             structureParameter = new StructureParameter();
             structengine = new PaddleStructureEngine(structureModelConfig, structureParameter);
@@ -70,7 +70,7 @@ namespace DaltaVel
         {
             List<string> result = new List<string>();
             Dictionary<int, string> dict = new Dictionary<int, string>();
-            List<int> ms = new List<int>();
+            List<int> keys = new List<int>();
             List<int> yGroup = new List<int>();
             foreach (var item in blocks)
             {
@@ -84,13 +84,13 @@ namespace DaltaVel
                 {
                     yGroup.Add(y);
                 }
-                int val = item.BoxPoints[0].X + y * 10000;
-                dict.Add(val, item.Text);
-                ms.Add(val);
+                int key = item.BoxPoints[0].X + y * 10000;
+                dict.Add(key, item.Text);
+                keys.Add(key);
             }
 
-            ms.Sort();
-            foreach (var item in ms)
+            keys.Sort();
+            foreach (var item in keys)
             {
                 result.Add(dict[item]);
             }

@@ -10,7 +10,7 @@ namespace DaltaVel
 {
     public class WebApiServer
     {
-        static bool isBusying;
+        static bool isBusy;
         private readonly HttpListener _listener = new HttpListener();
         private OCR ocr = new OCR();
         private string recordPath =  Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ocrPath.cfg");
@@ -24,9 +24,6 @@ namespace DaltaVel
             _listener.TimeoutManager.HeaderWait = TimeSpan.FromHours(1);
             _listener.TimeoutManager.EntityBody = TimeSpan.FromHours(1);
             _listener.TimeoutManager.DrainEntityBody = TimeSpan.FromHours(1);
-            _listener.TimeoutManager.RequestQueue = TimeSpan.FromHours(1);
-            _listener.TimeoutManager.EntityBody = TimeSpan.FromHours(1);
-            _listener.TimeoutManager.IdleConnection = TimeSpan.FromHours(1);
             _listener.TimeoutManager.RequestQueue = TimeSpan.FromHours(1);
             }
             catch (NotImplementedException) { } // Mono's HttpListener has no timeout settings
@@ -55,20 +52,20 @@ namespace DaltaVel
                 {
                     rowHeight = int.TryParse(hlReq.QueryString.Get("h"), out int h) ? h : rowHeight;
                 }
-                if (isBusying)
+                if (isBusy)
                 {
                     byte[] bts = System.Text.Encoding.UTF8.GetBytes(result);
                     hlrep.ContentEncoding = System.Text.Encoding.UTF8;
                     hlrep.ContentType = "text/html";
                     hlrep.ContentLength64 = bts.Length;
-                    using (Stream steam = hlrep.OutputStream)
+                    using (Stream stream = hlrep.OutputStream)
                     {
-                        steam.Write(bts, 0, bts.Length);
+                        stream.Write(bts, 0, bts.Length);
                     }
                 }
                 else
                 {
-                    isBusying = true;
+                    isBusy = true;
                     try
                     {
                         if (hlReq.QueryString.AllKeys.Contains("rect"))
@@ -139,12 +136,12 @@ namespace DaltaVel
                     hlrep.ContentEncoding = System.Text.Encoding.UTF8;
                     hlrep.ContentType = "text/html";
                     hlrep.ContentLength64 = bts.Length;
-                    using (Stream steam = hlrep.OutputStream)
+                    using (Stream stream = hlrep.OutputStream)
                     {
-                        steam.Write(bts, 0, bts.Length);
+                        stream.Write(bts, 0, bts.Length);
                     }
                     hlrep.Close();
-                    isBusying = false;
+                    isBusy = false;
                     if(System.Diagnostics.Process.GetCurrentProcess().WorkingSet64>Program.MaxMem)
                     {
                         System.Diagnostics.Process.Start(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
