@@ -147,7 +147,7 @@ namespace FenleVia
             if (e.Button == MouseButtons.Left)
             {
                 ReleaseCapture();
-                SendMessage(this.Handle, 0xA1, 0x2, 0);
+                SendMessage(this.Handle, 0xA1, HTCAPTION, 0);
             }
         }
 

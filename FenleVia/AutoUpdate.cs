@@ -18,18 +18,18 @@ namespace FenleVia
             serverUrl = serverUrl.Trim('/');
             var url = serverUrl + "/version/ver.json?t=" + DateTime.Now.ToString("yyyyMMddHHmmssfff");
             var str = httpClient.GetStringAsync(url).Result;
-            var dep = JsonConvert.DeserializeObject<VerInfo>(str);
+            var verInfo = JsonConvert.DeserializeObject<VerInfo>(str);
 
-            var newVer = new Version(dep.Ver);
+            var newVer = new Version(verInfo.Ver);
             var oldVer = typeof(AutoUpdate).Assembly.GetName().Version;
 
             if (newVer > oldVer)
             {
                 //更新文件
-                var downUrl = dep.FileUrl;
-                if (!dep.FileUrl.StartsWith("https://") && !dep.FileUrl.StartsWith("http://"))
+                var downUrl = verInfo.FileUrl;
+                if (!verInfo.FileUrl.StartsWith("https://") && !verInfo.FileUrl.StartsWith("http://"))
                 {
-                    downUrl = serverUrl + "/version/" + dep.FileUrl;
+                    downUrl = serverUrl + "/version/" + verInfo.FileUrl;
                 }
                 using var downStream = httpClient.GetStreamAsync(downUrl).Result;
 
@@ -72,7 +72,7 @@ namespace FenleVia
 
         public static bool CheckVersion()
         {
-            bool checkR = false;
+            bool isNewer = false;
             try
             {
                 var serverUrl = AppContext.ServerUrl;
@@ -80,16 +80,16 @@ namespace FenleVia
                 serverUrl = serverUrl.Trim('/');
                 var url = serverUrl + "/version/ver.json?t=" + DateTime.Now.ToString("yyyyMMddHHmmssfff");
                 var str = httpClient.GetStringAsync(url).Result;
-                var dep = JsonConvert.DeserializeObject<VerInfo>(str);
-                var newVer = new Version(dep.Ver);
+                var verInfo = JsonConvert.DeserializeObject<VerInfo>(str);
+                var newVer = new Version(verInfo.Ver);
                 var oldVer = typeof(AutoUpdate).Assembly.GetName().Version;
-                checkR = newVer > oldVer;
+                isNewer = newVer > oldVer;
             }
             catch
             {
 
             }
-            return checkR;
+            return isNewer;
         }
 
         public static void Save()

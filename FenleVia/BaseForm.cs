@@ -107,7 +107,7 @@ namespace FenleVia
                     {
                         m.Msg = 0xA1;//WM_NCLBUTTONDOWN
                         m.LParam = IntPtr.Zero;
-                        m.WParam = new IntPtr(0x2);//HTCAPTION
+                        m.WParam = new IntPtr(HTCAPTION);
                     }
                     break;
             }

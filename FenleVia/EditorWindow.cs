@@ -74,7 +74,7 @@ namespace FenleVia
             if (e.Button == MouseButtons.Left)
             {
                 ReleaseCapture();
-                SendMessage(Handle, 0xA1, 0x2, 0);
+                SendMessage(Handle, 0xA1, HTCAPTION, 0);
             }
         }
 

@@ -516,7 +516,7 @@ namespace FenleVia
                     var left = 0;
                     var right = 0;
                     var top = 0;
-                    var topXxx = Screen.FromHandle(this.Handle).Bounds.Top;
+                    var topScr = Screen.FromHandle(this.Handle).Bounds.Top;
                     foreach (var scr in allScreens)
                     {
                         if (scr.Bounds.Top < top)
@@ -547,7 +547,7 @@ namespace FenleVia
 
                     if (hidenDirect == Common.HidenDirect.Top)
                     {
-                        Top = topXxx;
+                        Top = topScr;
                         isHiden = false;
                     }
                 }
@@ -607,7 +607,6 @@ namespace FenleVia
 
         public void SetPacsInfo(PacsInfo info)
         {
-            var str = JsonConvert.SerializeObject(info);
             browser.ExecuteScriptAsync("setHighFrequencyTree", info.ExamDesc);
         }
 
@@ -881,8 +880,7 @@ namespace FenleVia
         bool IsLogin()
         {
             // "Signed in" means the browser address contains "/tree" or "/templates".
-            var isLogin = this.browser.Address.Contains("/tree") || this.browser.Address.Contains("/templates");
-            return isLogin;
+            return this.browser.Address.Contains("/tree") || this.browser.Address.Contains("/templates");
         }
 
         void AddReportNewHandler()
@@ -1019,9 +1017,9 @@ namespace FenleVia
             if (e.Button == MouseButtons.Left)
             {
                 ReleaseCapture();
-                // 0xA1 with 0x2 is WM_NCLBUTTONDOWN on the caption. After releasing capture, this
-                // lets the borderless window be dragged by its logo and header.
-                SendMessage(this.Handle, 0xA1, 0x2, 0);
+                // 0xA1 with HTCAPTION is WM_NCLBUTTONDOWN on the caption. After releasing capture,
+                // this lets the borderless window be dragged by its logo and header.
+                SendMessage(this.Handle, 0xA1, HTCAPTION, 0);
             }
         }
 

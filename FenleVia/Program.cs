@@ -43,9 +43,9 @@ namespace FenleVia
 
             Thread.Sleep(200);//挂起当前线程的时间
             //应用程序唯一性
-            mutex = new Mutex(true, "FenleViaClientWinForm", out bool ret);
+            mutex = new Mutex(true, "FenleViaClientWinForm", out bool createdNew);
 
-            if (!ret)
+            if (!createdNew)
             {
                 Ipc.StartClient();
                 Environment.Exit(0);//不再初始化
@@ -218,14 +218,14 @@ namespace FenleVia
         {
             try
             {
-                string batch = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "OCR", "DaltaVel.exe");      //处理进程
-                if (File.Exists(batch))
+                string exePath = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "OCR", "DaltaVel.exe");
+                if (File.Exists(exePath))
                 {
-                    ChildProcessTracker.AddProcess(Process.Start(batch));     //管理多个子进程
+                    ChildProcessTracker.AddProcess(Process.Start(exePath));     //管理多个子进程
                 }
                 else
                 {
-                    File.AppendAllText(m_LogFile, "没找到" + batch);
+                    File.AppendAllText(m_LogFile, "没找到" + exePath);
                 }
             }
             catch (Exception e)

@@ -68,12 +68,12 @@ namespace FenleVia
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private new void picLogo_MouseMove(object sender, MouseEventArgs e)
+        private void picLogo_MouseMove(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Left)
             {
                 ReleaseCapture();
-                SendMessage(this.Handle, 0xA1, 0x2, 0);
+                SendMessage(this.Handle, 0xA1, HTCAPTION, 0);
             }
         }
 

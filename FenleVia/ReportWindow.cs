@@ -299,7 +299,7 @@ namespace FenleVia
             {
                 ReleaseCapture();
                 // WM_NCLBUTTONDOWN with HTCAPTION: dragging the logo moves the borderless window.
-                SendMessage(Handle, 0xA1, 2, 0);
+                SendMessage(Handle, 0xA1, HTCAPTION, 0);
             }
         }
 

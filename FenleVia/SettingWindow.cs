@@ -54,7 +54,7 @@ namespace FenleVia
             {
                 ReleaseCapture();
                 // WM_NCLBUTTONDOWN with HTCAPTION lets the logo drag the borderless window.
-                SendMessage(Handle, 0xA1, 2, 0);
+                SendMessage(Handle, 0xA1, HTCAPTION, 0);
             }
         }
 

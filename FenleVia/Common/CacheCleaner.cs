@@ -10,7 +10,7 @@ namespace FenleVia.Common
     /// </summary>
     public class CacheCleaner
     {
-        static void ExcuteBat(string cmd)
+        static void ExecuteBat(string cmd)
         {
             var process = new Process();
             // The batch file is looked up in the application's base directory, not the current
@@ -20,7 +20,6 @@ namespace FenleVia.Common
             process.StartInfo.RedirectStandardInput = true;
             process.StartInfo.RedirectStandardOutput = true;
             process.StartInfo.RedirectStandardError = true;
-            process.StartInfo.UseShellExecute = false;
             process.StartInfo.CreateNoWindow = true;
             try
             {
@@ -34,7 +33,7 @@ namespace FenleVia.Common
         }
         public static void Cleanup()
         {
-            ExcuteBat("");
+            ExecuteBat("");
             
         }
 
