@@ -54,8 +54,8 @@ namespace RayAgent
             ResInfo resinfo = new ResInfo();
             try
             {
-                String strGetIdCode = GetFindCode();
-                if (strGetIdCode.Length > 0)
+                String findCode = GetFindCode();
+                if (findCode.Length > 0)
                 {
                     // A fresh engine per call keeps no script state between runs. The script
                     // reports through p. Fields it set before throwing are kept, because the catch
@@ -87,7 +87,7 @@ namespace RayAgent
                         .SetValue("post", new Func<string,string,string>(utilsProxy.Post))
                         .SetValue("session", WebApi.Session)
                         .SetValue("xeguid", WebApi.Xeguid)
-                        .Execute(strGetIdCode);
+                        .Execute(findCode);
                 }
             }
             catch (Exception)
@@ -105,11 +105,7 @@ namespace RayAgent
             {
                 return Task.FromResult(new List<PacsInfo>());
             }    
-            PacsInfo pi = patInfo as PacsInfo;
-
-            var list1 = new List<PacsInfo>() { pi };
-
-            return Task.FromResult(list1);
+            return Task.FromResult(new List<PacsInfo>() { patInfo });
 
         }
 
@@ -139,8 +135,8 @@ namespace RayAgent
 
             try
             {
-                String strGetIdCode = GetSetCode();
-                if (strGetIdCode.Length > 0)
+                String setCode = GetSetCode();
+                if (setCode.Length > 0)
                 {
                     new Jint.Engine()
                         .SetValue("rlog", new Action<string>(utilsProxy.Log))
@@ -172,7 +168,7 @@ namespace RayAgent
                         .SetValue("post", new Func<string, string, string>(utilsProxy.Post))
                         .SetValue("session", WebApi.Session)
                         .SetValue("xeguid", WebApi.Xeguid)
-                        .Execute(strGetIdCode);
+                        .Execute(setCode);
                 }
             }
             catch (Exception)

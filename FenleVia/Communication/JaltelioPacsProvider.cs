@@ -22,7 +22,7 @@ namespace FenleVia.Communication
         /// <summary>
         /// V 键是否被按下
         /// </summary>
-        bool f1KeyPressed = false;
+        bool vKeyPressed = false;
 
         List<PacsInfo> m_DefaultList = new List<PacsInfo>();
 
@@ -48,8 +48,7 @@ namespace FenleVia.Communication
             }
             else if(e == System.Windows.Forms.Keys.V)
             {
-                // Despite the field name, this flag tracks the V key.
-                f1KeyPressed = false;
+                vKeyPressed = false;
             }
         }
 
@@ -60,7 +59,7 @@ namespace FenleVia.Communication
         {
             // Runs on every key-down, so holding V while Ctrl is already down counts once per
             // repeat event; each repeat can advance the sequence.
-            if (lctrlKeyPressed && f1KeyPressed)
+            if (lctrlKeyPressed && vKeyPressed)
             {
                 // Two-step sequence armed by SetReport: the first Ctrl+V after a report (index 0)
                 // only advances to 1, and the second (index 1) puts the conclusion on the
@@ -87,7 +86,7 @@ namespace FenleVia.Communication
             }
             else if(e == System.Windows.Forms.Keys.V)
             {
-                f1KeyPressed = true;
+                vKeyPressed = true;
             }
             CheckKeyCombo();
         }
@@ -135,8 +134,6 @@ namespace FenleVia.Communication
             Thread thread = new Thread(() => {
 
                 Clipboard.SetText(dfe);
-
-                return;
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
@@ -220,8 +217,7 @@ namespace FenleVia.Communication
             bool isSuc = true;
             try
             {
-                AutomationElement au = null;
-                au = root;
+                AutomationElement au = root;
                 for (int i = 0; i < list.Count; i++)
                 {
                     var condition = new PropertyCondition(AutomationElement.IsPasswordProperty, false);

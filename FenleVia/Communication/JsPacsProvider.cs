@@ -8,7 +8,6 @@ using FenleVia.Proxies;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace FenleVia.Communication
@@ -44,23 +43,22 @@ namespace FenleVia.Communication
             // The script fills p with a single patient, while r and rList carry results back
             // through properties the script sets. These objects are created before the try block
             // so they can still be read after a script error.
-            var o = new PacsInfo();
-            var ri = new ResInfo();
+            var patInfo = new PacsInfo();
+            var resInfo = new ResInfo();
             var rList = new ResInfo();
             List<PacsInfo> list = new List<PacsInfo>();
 
             try
             {
-                var sc = GetFindCode();
-                if (sc.Length > 0)
+                var findCode = GetFindCode();
+                if (findCode.Length > 0)
                 {
                     // A fresh engine is built on every call, so no script globals survive from one
                     // lookup to the next. Every helper the script may call has to be registered
                     // here by name.
-                    var engine = new Engine();
-                    engine
-                        .SetValue("p", o)
-                        .SetValue("r", ri)
+                    new Engine()
+                        .SetValue("p", patInfo)
+                        .SetValue("r", resInfo)
                         .SetValue("rlog", new System.Action<string>(utilsProxy.Log))
                         .SetValue("showMainWin", new System.Action(utilsProxy.ShowMainWin))
                         .SetValue("hiddenMainWin", new System.Action(utilsProxy.HiddenMainWin))
@@ -110,7 +108,7 @@ namespace FenleVia.Communication
                         .SetValue("post", new System.Func<string, string, string>(utilsProxy.Post))
                         .SetValue("session", WebApi.Session)
                         .SetValue("xeguid", WebApi.Xeguid)
-                        .Execute(sc);
+                        .Execute(findCode);
                 }
             }
             catch (Jint.Runtime.JavaScriptException e)
@@ -138,10 +136,7 @@ namespace FenleVia.Communication
             {
                 try
                 {
-                    // Encoding the string to UTF-8 and decoding it again gives back the same text,
-                    // so the deserializer sees exactly what the script stored.
-                    byte[] mybyte = Encoding.UTF8.GetBytes(rList.Res);
-                    list = JsonConvert.DeserializeObject<List<PacsInfo>>(Encoding.UTF8.GetString(mybyte));
+                    list = JsonConvert.DeserializeObject<List<PacsInfo>>(rList.Res);
                 }
                 catch
                 {
@@ -159,15 +154,15 @@ namespace FenleVia.Communication
             // If the script set no name (it failed, threw, or found nothing), the caller gets the
             // one-entry placeholder list. That list instance is shared and returned on every such
             // call, so a caller that modifies it changes later fallbacks as well.
-            if (string.IsNullOrEmpty(o.Name))
+            if (string.IsNullOrEmpty(patInfo.Name))
                 return Task.FromResult(m_DefaultList);
 
             // The name "Ray Esc" is a sentinel the script can set to mean "return no patients". It
             // produces an empty list rather than the placeholder.
-            if (o.Name == "Ray Esc")
+            if (patInfo.Name == "Ray Esc")
                 return Task.FromResult(new List<PacsInfo>());
 
-            return Task.FromResult(new List<PacsInfo>() { o });
+            return Task.FromResult(new List<PacsInfo>() { patInfo });
         }
 
         public override void SetReport(string info)
@@ -207,14 +202,13 @@ namespace FenleVia.Communication
 
             try
             {
-                var sc = GetSetCode();
-                if (sc.Length > 0)
+                var setCode = GetSetCode();
+                if (setCode.Length > 0)
                 {
                     // Unlike the find step, this engine gets no p, r or rList objects. The report
                     // data reaches the script only as the plain values dfe, dce, sn, scanMethod,
                     // txtFmt and hasIndent, plus the setDfe and setDce helpers.
-                    var engine = new Engine();
-                    engine
+                    new Engine()
                         .SetValue("rlog", new System.Action<string>(utilsProxy.Log))
                         .SetValue("showMainWin", new System.Action(utilsProxy.ShowMainWin))
                         .SetValue("hiddenMainWin", new System.Action(utilsProxy.HiddenMainWin))
@@ -268,7 +262,7 @@ namespace FenleVia.Communication
                         .SetValue("setEleTextByPos", new System.Action<string, string>(utilsProxy.SetEleTextByPos))
                         .SetValue("findImg", new System.Func<string, string, string>(utilsProxy.FindImg))
                         .SetValue("findImgBySurf", new System.Func<string, string, string>(utilsProxy.FindImgBySurf))
-                        .Execute(sc);
+                        .Execute(setCode);
                 }
             }
             catch (Jint.Runtime.JavaScriptException e)

@@ -11,7 +11,7 @@ namespace FenleVia.Communication
 {
     public class WSPacsProvider : DataProviderBase
     {
-        private bool m_HasRecivedResult;
+        private bool m_HasReceivedResult;
         private WebSocket m_WebSocket = new WebSocket("ws://localhost:8666/fenlevia");
         private PacsInfo m_Result = new PacsInfo();
         private List<PacsInfo> m_ResultList = new List<PacsInfo>();
@@ -50,7 +50,7 @@ namespace FenleVia.Communication
             // Hands out a copy of the placeholder list, so a caller changing the returned list
             // never alters the defaults used on later timeouts.
             m_ResultList = m_DefaultList.ToList();
-            m_HasRecivedResult = true;
+            m_HasReceivedResult = true;
         }
 
         private void Ws_OnMessage(object sender, MessageEventArgs e)
@@ -64,7 +64,7 @@ namespace FenleVia.Communication
                 {
                     timer.Enabled = false;
                     m_ResultList = rev_result;
-                    m_HasRecivedResult = true;
+                    m_HasReceivedResult = true;
                 }
             }
         }
@@ -84,7 +84,7 @@ namespace FenleVia.Communication
         {
             // Clearing the flag before starting the timer and the send means a reply or timeout
             // from this call cannot be lost.
-            m_HasRecivedResult = false;
+            m_HasReceivedResult = false;
             timer.Enabled = true;
             Task.Factory.StartNew(() =>
             {
@@ -96,7 +96,7 @@ namespace FenleVia.Communication
             });
             // Polls every 100 ms until either a reply or the 1500 ms timer sets the flag, so a
             // call returns within about 1.5 s plus one poll even if the service never answers.
-            while (!m_HasRecivedResult)
+            while (!m_HasReceivedResult)
             {
                 await Task.Delay(100);
             }
@@ -105,21 +105,21 @@ namespace FenleVia.Communication
 
         public override void SetReport(string info)
         {
-            string samples_pid = "";
-            string order_id = "";
-            string status = "";
-            int hw = 1;
+            string dfe = "";
+            string dce = "";
+            string sn = "";
+            int txtFmt = 1;
             int hasIndent = 0;
 
             dynamic data= Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(info);
-            samples_pid = (string)data.dfe;
-            order_id = (string)data.dce;
-            status = (string)data.sn;
+            dfe = (string)data.dfe;
+            dce = (string)data.dce;
+            sn = (string)data.sn;
             if (data.txtFmt!=null)
             {
                 // If txtFmt or hasIndent is present but not an integer, TryParse sets the value to
                 // 0, not the starting default.
-                int.TryParse((string)data.txtFmt, out hw);
+                int.TryParse((string)data.txtFmt, out txtFmt);
             }
 
             if (data.hasIndent!=null)
@@ -133,14 +133,14 @@ namespace FenleVia.Communication
                 m_WebSocket.Connect();
             }
 
-            // Only the exam identifiers and status are sent; hw and hasIndent are parsed but not
-            // included.
-            var data2 = new { type = "set_report", samples_pid =samples_pid, order_id=order_id, status=status };
+            // Only dfe, dce and sn are sent, under the service's keys samples_pid, order_id and
+            // status; txtFmt and hasIndent are parsed but not included.
+            var message = new { type = "set_report", samples_pid = dfe, order_id = dce, status = sn };
             Task.Factory.StartNew(() =>
             {
 
 
-                this.m_WebSocket.Send(JsonSerializer.Serialize(data2));
+                this.m_WebSocket.Send(JsonSerializer.Serialize(message));
             });
         }
     }

@@ -24,7 +24,7 @@ namespace FenleVia.Communication
     public class WSSPacsProvider : DataProviderBase
     {
 
-        bool m_HasRecivedResult = false;
+        bool m_HasReceivedResult = false;
 
         private WebSocket m_WebSocket = new WebSocket($"wss://localhost:8668/fenlevia");
 
@@ -62,7 +62,7 @@ namespace FenleVia.Communication
             // Hands out a new list holding the same placeholder objects, so the age tidying later
             // edits those objects.
             m_ResultList = m_DefaultList.ToList();
-            m_HasRecivedResult = true;
+            m_HasReceivedResult = true;
         }
 
         private void Ws_OnMessage(object sender, MessageEventArgs e)
@@ -83,7 +83,7 @@ namespace FenleVia.Communication
                         timer.Enabled = false;
                         m_ResultList.Clear();
                         m_ResultList = infos;
-                        m_HasRecivedResult = true;
+                        m_HasReceivedResult = true;
                     }
                 }
             }
@@ -103,7 +103,7 @@ namespace FenleVia.Communication
         {
             // Clear the flag and start the timer before sending the query, so a quick reply or the
             // fallback can end the wait.
-            m_HasRecivedResult = false;
+            m_HasReceivedResult = false;
             timer.Enabled = true;
 
             Task.Factory.StartNew(() =>
@@ -117,7 +117,7 @@ namespace FenleVia.Communication
             });
 
             // Polls every 100 ms until a list arrives or the timer supplies the placeholder.
-            while (!m_HasRecivedResult)
+            while (!m_HasReceivedResult)
             {
                 await Task.Delay(100);
             }
@@ -174,7 +174,7 @@ namespace FenleVia.Communication
                 m_WebSocket.Connect();
             }
 
-            var reqeust = new
+            var request = new
             {
                 action = "set_report",
                 Impression = impression,
@@ -189,7 +189,7 @@ namespace FenleVia.Communication
             {
                 Encoder = JavaScriptEncoder.Create(UnicodeRanges.All)
             };
-            var res = System.Text.Json.JsonSerializer.Serialize(reqeust, options);
+            var res = System.Text.Json.JsonSerializer.Serialize(request, options);
             // Makes every escaped line break a CRLF pair, for example "a\nb" and "a\r\nb" are sent as
             // "a\r\nb"; an escaped backslash before an n stays as it is.
             res = Regex.Replace(res, @"\\\\|(\\r)?\\n", m => m.Value == @"\\" ? m.Value : @"\r\n");

@@ -56,7 +56,7 @@ namespace FenleVia.Proxies
         /// This is the time of the last forced close. FixMainPop compares against it to drop pin
         /// requests that a force close overtook.
         /// </summary>
-        DateTime lastCloseFouce = DateTime.Now;
+        DateTime lastCloseForce = DateTime.Now;
 
         #region Initial
         /// <summary>
@@ -100,7 +100,7 @@ namespace FenleVia.Proxies
         {
             // Only "1" after trimming enables autostart; any other value disables it. The profile
             // is saved before the system autostart entry is changed.
-            bool flag = autoStart.Trim() == "1" ? true : false;
+            bool flag = autoStart.Trim() == "1";
             AppContext.Profile.IsAutoStart = flag;
             ProfileHelper.SaveProfile(AppContext.Profile);
             ProfileHelper.SetAutoStart(flag);
@@ -112,7 +112,7 @@ namespace FenleVia.Proxies
         /// <param name="isUpdateConfirm"></param>
         public void SetUpdateConfirm(string isUpdateConfirm)
         {
-            AppContext.Profile.IsUpdateConfirm = isUpdateConfirm == "1" ? true : false;
+            AppContext.Profile.IsUpdateConfirm = isUpdateConfirm == "1";
             ProfileHelper.SaveProfile(AppContext.Profile);
         }
 
@@ -367,12 +367,12 @@ namespace FenleVia.Proxies
                     using Image image = screenCapturer.Image;
                     // The file name uses a timestamp down to milliseconds, so captures within the
                     // same millisecond would share a name.
-                    String filepath = DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".png";
-                    image.Save(Path.Combine(imgPath, filepath), ImageFormat.Png);
+                    String fileName = DateTime.Now.ToString("yyyyMMddHHmmssfff") + ".png";
+                    image.Save(Path.Combine(imgPath, fileName), ImageFormat.Png);
                     // The page loads the image through the local HTTP endpoint on port 8666 rather
                     // than from a file path, so the saved file must sit in the images folder that
                     // endpoint serves.
-                    BrowserManager.ReportBrowser.ExecuteScriptAsync("addImg(\"http://127.0.0.1:8666/images/" + filepath + "\")");
+                    BrowserManager.ReportBrowser.ExecuteScriptAsync("addImg(\"http://127.0.0.1:8666/images/" + fileName + "\")");
                 }
             }));
         }
@@ -589,13 +589,13 @@ namespace FenleVia.Proxies
         #region 
         /// <summary>
         /// Window metrics from the page arrive in page units and are scaled by AppContext.Dpi
-        /// before use. For example, a width of 300 at a Dpi of 1.5 becomes 450. The double cast
-        /// keeps the fraction until the final truncation to int.
+        /// before use. For example, a width of 300 at a Dpi of 1.5 becomes 450; the fraction is
+        /// kept until the final truncation to int.
         /// </summary>
         void ShowPop(bool isFix = false)
         {
-            WindowManager.TreeTipWindow.InvokeShow(curContent, (int)((double)curWidth * AppContext.Dpi),
-                (int)((double)curHeight * AppContext.Dpi), (int)((double)curTop * AppContext.Dpi), isFix, curTreeType);
+            WindowManager.TreeTipWindow.InvokeShow(curContent, (int)(curWidth * AppContext.Dpi),
+                (int)(curHeight * AppContext.Dpi), (int)(curTop * AppContext.Dpi), isFix, curTreeType);
         }
         void ClosePop(bool force)
         {
@@ -606,7 +606,7 @@ namespace FenleVia.Proxies
             }
             if (force)
             {
-                lastCloseFouce = DateTime.Now;
+                lastCloseForce = DateTime.Now;
                 timerShow.Stop();
                 timerClose.Stop();
                 timerClose.Interval = timeSpanClose;
@@ -639,10 +639,10 @@ namespace FenleVia.Proxies
             // This delay gives a forced close that follows right after the pin request a chance to
             // cancel it. The check below depends on this wait.
             await Task.Delay(300);
-            // A forced close stamps lastCloseFouce. If that close lands during the 300 ms wait,
+            // A forced close stamps lastCloseForce. If that close lands during the 300 ms wait,
             // the stamp is later than curFixTime and the pinned tip is not shown, so a close that
             // arrives just after a pin request still wins.
-            if(lastCloseFouce > curFixTime)
+            if(lastCloseForce > curFixTime)
             {
                 return;
             }

@@ -114,8 +114,7 @@ namespace FenleVia.Proxies
         public bool SetEleText0(string order, string str)
         {
             var result = false;
-            AutomationElement tmp = null;
-            tmp = ele0;
+            AutomationElement tmp = ele0;
             var orderList = GetOrder(order);
             var done = true;
             // If an index is out of range, done becomes false but the loop keeps going from the
@@ -161,8 +160,7 @@ namespace FenleVia.Proxies
         public string GetEle0(string order)
         {
             lastRect = new Rect();
-            AutomationElement tmp = null;
-            tmp = ele0;
+            AutomationElement tmp = ele0;
             var orderList = GetOrder(order);
             var done = true;
             for (var i = 0; i < orderList.Count; i++)
@@ -193,8 +191,7 @@ namespace FenleVia.Proxies
         {
             string result = "";
             lastRect = new Rect();
-            AutomationElement tmp = null;
-            tmp = ele0;
+            AutomationElement tmp = ele0;
             var orderList = GetOrder(order);
             var done = true;
             for (var i = 0; i < orderList.Count; i++)
@@ -241,8 +238,7 @@ namespace FenleVia.Proxies
         {
             string result = "";
             lastRect = new Rect();
-            AutomationElement tmp = null;
-            tmp = ele0;
+            AutomationElement tmp = ele0;
             var orderList = GetOrder(order);
             var done = true;
             for (var i = 0; i < orderList.Count; i++)
@@ -306,9 +302,9 @@ namespace FenleVia.Proxies
         }
 
         /// <summary>
-        /// Every top-level window whose title contains words is added. fisrtOnly is not read here.
+        /// Every top-level window whose title contains words is added. firstOnly is not read here.
         /// </summary>
-        public bool GetWindowsByWords(string words, bool fisrtOnly)
+        public bool GetWindowsByWords(string words, bool firstOnly)
         {
             hwndList.Clear();
             WinCount = 0;
@@ -332,7 +328,7 @@ namespace FenleVia.Proxies
             return true;
         }
 
-        private bool EnumWindowsFisrt(IntPtr hWnd, string title)
+        private bool EnumWindowsFirst(IntPtr hWnd, string title)
         {
             var winTitle = new System.Text.StringBuilder(100);
             Win32.GetWindowText(hWnd, winTitle, winTitle.Capacity);
@@ -429,7 +425,7 @@ namespace FenleVia.Proxies
         {
             ele = null;
             hwnd = new IntPtr();
-            Win32.EnumWindows(EnumWindowsFisrt, title);
+            Win32.EnumWindows(EnumWindowsFirst, title);
             if (ele!=null)
             {
                 hwnd = ele.ToNative().CurrentNativeWindowHandle;
@@ -496,7 +492,7 @@ namespace FenleVia.Proxies
         /// </summary>
         public FlaUI.Core.AutomationElements.AutomationElement GetEle(string order, string nav = null)
         {
-            var doned = true;
+            var done = true;
             var orderList = GetOrder(order);
             FlaUI.Core.AutomationElements.AutomationElement  tEle = ele;
 
@@ -505,16 +501,16 @@ namespace FenleVia.Proxies
                 tEle = GetEleByIndex(orderList[i], tEle);
                 if (tEle == null)
                 {
-                    doned = false;
+                    done = false;
                     break;
                 }
             }
-            if (doned && nav == "1")
+            if (done && nav == "1")
             {
                 ele = tEle;    
             }
 
-            if (!doned)
+            if (!done)
             {
                 return null;
             }
@@ -659,7 +655,7 @@ namespace FenleVia.Proxies
             if (response.Result.IsSuccessStatusCode)
             {
                 var ocrData = response.Result.Content.ReadAsStringAsync().Result;
-                result = HandlerOcrData(ocrData, rowHeight);
+                result = HandleOcrData(ocrData, rowHeight);
             }
                 
             return result;
@@ -673,7 +669,7 @@ namespace FenleVia.Proxies
         {
             var result = new List<string>();
             var dict = new Dictionary<int, string>();
-            var lsString = new List<int>();
+            var keys = new List<int>();
 
             var rowIndexList = new List<int>();
             foreach (var textBlockInfo in blocks)
@@ -696,12 +692,12 @@ namespace FenleVia.Proxies
                 // Two blocks with the same row and the same X make the same key, and
                 // Dictionary.Add throws on it.
                 dict.Add(key, textBlockInfo.Text); 
-                lsString.Add(key);
+                keys.Add(key);
             }
 
-            lsString.Sort();
+            keys.Sort();
 
-            foreach (var i in lsString)
+            foreach (var i in keys)
             {
                 result.Add(dict[i]);
             }
@@ -714,7 +710,7 @@ namespace FenleVia.Proxies
         /// list of entries: entry[0][0] is the first corner point (x, y) and entry[1][0] is the
         /// text.
         /// </summary>
-        private string HandlerOcrData(string txt, int rowHeight)
+        private string HandleOcrData(string txt, int rowHeight)
         {
             if (txt.Length < 10)
             {
@@ -744,9 +740,7 @@ namespace FenleVia.Proxies
         /// </summary>
         public string ReqOCRSvc(string sRect, string rowHeight)
         {
-            #region toonly
-
-            Rectangle tonyRect;
+            Rectangle rect;
 
             var isExist = File.Exists(recordPath);
             if (string.IsNullOrEmpty(sRect))
@@ -771,17 +765,17 @@ namespace FenleVia.Proxies
             if (!string.IsNullOrEmpty(sRect))
             {
                 var ss = sRect.Split(",");
-                tonyRect = new Rectangle(int.Parse(ss[0]), int.Parse(ss[1]), int.Parse(ss[2]), int.Parse(ss[3]));
+                rect = new Rectangle(int.Parse(ss[0]), int.Parse(ss[1]), int.Parse(ss[2]), int.Parse(ss[3]));
             }
             else
             {
-                tonyRect = System.Text.Json.JsonSerializer.Deserialize<Rectangle>(File.ReadAllText(recordPath));
+                rect = System.Text.Json.JsonSerializer.Deserialize<Rectangle>(File.ReadAllText(recordPath));
             }
 
             //创建一个与选中区域一样大小的图片,然后通过Graphics截图.
-            using System.Drawing.Image myImage  = new Bitmap(tonyRect.Width, tonyRect.Height);
+            using System.Drawing.Image myImage  = new Bitmap(rect.Width, rect.Height);
             using Graphics g = Graphics.FromImage(myImage);
-            g.CopyFromScreen(tonyRect.Left, tonyRect.Top, 0, 0, new System.Drawing.Size(tonyRect.Width, tonyRect.Height));
+            g.CopyFromScreen(rect.Left, rect.Top, 0, 0, new System.Drawing.Size(rect.Width, rect.Height));
 
             // The capture is written to dimg.png in the working directory only while rdebug.txt
             // exists next to the binary.
@@ -789,9 +783,6 @@ namespace FenleVia.Proxies
             {
                 myImage.Save("dimg.png", ImageFormat.Png);
             }
-
-            #endregion
-
 
             return RequestOCRSvc(myImage, int.Parse(rowHeight));
         }
@@ -1045,25 +1036,25 @@ namespace FenleVia.Proxies
             System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(img);
             g.CopyFromScreen(grect.Left, grect.Top, 0, 0, new System.Drawing.Size(grect.Width, grect.Height));
             g.Dispose();
-            var sr = ImgFind.ImageToBytes(img);
-            if (sr != null)
+            var imageBytes = ImgFind.ImageToBytes(img);
+            if (imageBytes != null)
             {
-                var orgMat = OpenCvSharp.Mat.FromImageData(sr, ImreadModes.AnyColor);
-                var patten = OpenCvSharp.Cv2.ImRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"destImg", destPath));
-                var mp = ImgFind.Find(orgMat, patten, 0.8);
+                var orgMat = OpenCvSharp.Mat.FromImageData(imageBytes, ImreadModes.AnyColor);
+                var pattern = OpenCvSharp.Cv2.ImRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"destImg", destPath));
+                var mp = ImgFind.Find(orgMat, pattern, 0.8);
                 // Only a match with X above zero counts as found, so a match at the region's left
                 // edge yields an empty string.
                 if (mp.X>0)
                 {
-                    res = JsonConvert.SerializeObject(new Rect(mp.X, mp.Y, (double)patten.Width, patten.Height)).Replace("\"", "");
+                    res = JsonConvert.SerializeObject(new Rect(mp.X, mp.Y, pattern.Width, pattern.Height)).Replace("\"", "");
                 }
 
                 orgMat.Dispose();
-                patten.Dispose(); patten = null;
+                pattern.Dispose();
 
             }
 
-            img.Dispose(); sr = null;
+            img.Dispose();
 
             return res;
         }
@@ -1081,23 +1072,23 @@ namespace FenleVia.Proxies
             System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(img);
             g.CopyFromScreen(grect.Left, grect.Top, 0, 0, new System.Drawing.Size(grect.Width, grect.Height));
             g.Dispose();
-            var sr = ImgFind.ImageToBytes(img);
-            if (sr != null)
+            var imageBytes = ImgFind.ImageToBytes(img);
+            if (imageBytes != null)
             {
-                var orgMat = OpenCvSharp.Mat.FromImageData(sr, ImreadModes.AnyColor);
-                var patten = OpenCvSharp.Cv2.ImRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "destImg", destPath));
-                var found = ImgFind.MatchImgBySurf(orgMat, patten, 400d);
+                var orgMat = OpenCvSharp.Mat.FromImageData(imageBytes, ImreadModes.AnyColor);
+                var pattern = OpenCvSharp.Cv2.ImRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "destImg", destPath));
+                var found = ImgFind.MatchImgBySurf(orgMat, pattern, 400d);
                 if (found.X > 0)
                 {
                     res = JsonConvert.SerializeObject(new Rect(found.X, found.Y, found.Width, found.Height)).Replace("\"", "");
                 }
 
                 orgMat.Dispose();
-                patten.Dispose(); patten = null;
+                pattern.Dispose();
 
             }
 
-            img.Dispose(); sr = null;
+            img.Dispose();
 
             return res;
         }
