@@ -20,7 +20,7 @@ namespace FenleVia
         System.Windows.Forms.Timer timerForFormEvent = new System.Windows.Forms.Timer();
         NotifyIcon notify = new NotifyIcon();
         bool stickyFlag = false;
-        bool isHiden = false;
+        bool isHidden = false;
         int action = 0;
         Common.HidenDirect hidenDirect;
         HotKey hotKeyShowApp;
@@ -476,7 +476,7 @@ namespace FenleVia
                         // Leaves a 5 px strip visible at the right edge. For example, with right =
                         // 1920 the window moves to Left = 1915.
                         Left = right - 5;
-                        isHiden = true;
+                        isHidden = true;
                         hidenDirect = Common.HidenDirect.Right;
                         // Topmost keeps the tucked strip reachable above other windows. It is
                         // cleared again on restore unless the window is pinned.
@@ -489,7 +489,7 @@ namespace FenleVia
                         // exists. For example, at DPI 1.5 with a toolbar and Height 900, Top = 0 -
                         // 900 + 2 + 50 = -848.
                         Top = topScr - Height + (AppContext.HasToolBar ? 2 : 5) + (AppContext.HasToolBar ? (int)Math.Ceiling(33 * AppContext.Dpi) : 0);
-                        isHiden = true;
+                        isHidden = true;
                         hidenDirect = Common.HidenDirect.Top;
                         TopMost = true;
                     }
@@ -497,20 +497,20 @@ namespace FenleVia
                     {
                         // Leaves a 5 px strip visible at the left edge of the leftmost screen.
                         Left = left - Width + 5;
-                        isHiden = true;
+                        isHidden = true;
                         hidenDirect = Common.HidenDirect.Left;
                         TopMost = true;
                     }
                     else
                     {
-                        isHiden = false;
+                        isHidden = false;
                     }
 
                 }
             }
             else if (action == 1)
             {
-                if (isHiden)
+                if (isHidden)
                 {
                     var allScreens = Screen.AllScreens;
                     var left = 0;
@@ -537,18 +537,18 @@ namespace FenleVia
                     if (hidenDirect == Common.HidenDirect.Left)
                     {
                         Left = left;
-                        isHiden = false;
+                        isHidden = false;
                     }
                     else if (hidenDirect == Common.HidenDirect.Right)
                     {
                         Left = right - Width;
-                        isHiden = false;
+                        isHidden = false;
                     }
 
                     if (hidenDirect == Common.HidenDirect.Top)
                     {
                         Top = topScr;
-                        isHiden = false;
+                        isHidden = false;
                     }
                 }
                 // Restoring drops the temporary topmost state unless the user pinned the window.
